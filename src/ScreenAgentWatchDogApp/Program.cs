@@ -37,7 +37,8 @@ namespace ScreenAgentWatchDogApp
                     // Agents in other sessions are also returned by name, so the loop filters on
                     // this process's session id.
                     Process[] screenAgents       = Process.GetProcessesByName("ScreenAgent");
-                    int       currentSessionId   = Process.GetCurrentProcess().SessionId;
+                    using Process currentProcess = Process.GetCurrentProcess();
+                    int       currentSessionId   = currentProcess.SessionId;
 
                     // The check runs each pass, so an agent that exited is found missing on the
                     // next loop and started again.
@@ -53,7 +54,7 @@ namespace ScreenAgentWatchDogApp
                     else
                     {
                         Logger.writeToLogFile("Starting ScreenAgent...", LogType.Info);
-                        Process newProcess = Process.Start(startInfo);
+                        using Process newProcess = Process.Start(startInfo);
                         if (newProcess != null)
                         {
                             Logger.writeToLogFile($"Started ScreenAgent, SessionId ==>  {newProcess.SessionId}", LogType.Info);
@@ -64,12 +65,14 @@ namespace ScreenAgentWatchDogApp
                         // running in a tight loop.
                         Thread.Sleep(60000);
                     }
+                    Array.ForEach(screenAgents, agent => agent.Dispose());
                 }
                 catch (Exception e)
                 {
-                    // Every failure is logged and the loop goes on, so the watchdog never leaves
-                    // on an exception.
+                    // Every failure is logged and the loop goes on after the same one-minute pause,
+                    // so the watchdog never leaves on an exception nor spins on one.
                     Logger.writeToLogFile(e.Message, LogType.Error);
+                    Thread.Sleep(60000);
                 }
             }
         }

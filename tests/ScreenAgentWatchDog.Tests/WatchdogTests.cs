@@ -19,7 +19,7 @@ namespace ScreenAgentWatchDog.Tests
         {
             Process otherSession = Start("setsid", Path.Combine(stubs, "ScreenAgent"));
             WaitUntil(() => Array.Exists(Process.GetProcessesByName("ScreenAgent"), agent => agent.Id == otherSession.Id));
-            StartWatchdog();
+            StartWatchdog(stubs);
 
             WaitUntil(() => AgentsInThisSession().Length == 1);
             string log = Log();
@@ -32,7 +32,7 @@ namespace ScreenAgentWatchDog.Tests
         public void WaitsOnTheRunningAgentAndStartsANewOneWhenItExits()
         {
             Process agent = Start(Path.Combine(stubs, "ScreenAgent"));
-            StartWatchdog();
+            StartWatchdog(stubs);
 
             WaitUntil(() => Log().Contains("Found ScreenAgent running. Going to sleep"));
             Assert.Single(AgentsInThisSession());
@@ -40,6 +40,16 @@ namespace ScreenAgentWatchDog.Tests
             agent.Kill();
             // The bound is well under the minute's pause that follows a start.
             WaitUntil(() => Log().Contains("Starting ScreenAgent...") && AgentsInThisSession().Length == 1);
+        }
+
+        [Fact]
+        public void PausesAfterAStartThatFails()
+        {
+            StartWatchdog(Path.Combine(home, "missing"));
+
+            WaitUntil(() => Log().Contains(" ERROR "));
+            Thread.Sleep(2000);
+            Assert.Equal(2, Log().Split(" ERROR ").Length);
         }
 
         public void Dispose()
@@ -57,9 +67,9 @@ namespace ScreenAgentWatchDog.Tests
             });
         }
 
-        private void StartWatchdog()
+        private void StartWatchdog(string workingDirectory)
         {
-            Start("dotnet", Path.Combine(AppContext.BaseDirectory, "ScreenAgentWatchDogApp.dll"), stubs);
+            Start("dotnet", Path.Combine(AppContext.BaseDirectory, "ScreenAgentWatchDogApp.dll"), workingDirectory);
         }
 
         private Process Start(string fileName, params string[] arguments)
